@@ -227,6 +227,7 @@ namespace PowerCommander3_dll
             System.Threading.Thread.Sleep(15);
             this.LastCommand = "14 00 00 14";
             this.ReadAndWriteToDevice(false, this.LastCommand);
+            System.Threading.Thread.Sleep(150);
 
             this.WriteTimer = new System.Threading.Timer(ServiceWriteTimer, null, 350, WriteTimerInterval);   //2.01
             return this.PC3values.Notes;

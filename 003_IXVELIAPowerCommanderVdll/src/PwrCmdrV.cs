@@ -808,7 +808,7 @@ namespace IXVELIA.PowerCommanderV_dll
 
                     }
 
-                    if (TablePosition == 0) PCV_Values.Table2.Clear();
+                    if (TablePosition == PCV_Values.MapRows * 10) PCV_Values.Table2.Clear();
                     PCV_Values.Table2.AddRange(Table2Data);
                     PCV_Values.Table2Count = PCV_Values.Table2.Count;
 
@@ -857,7 +857,7 @@ namespace IXVELIA.PowerCommanderV_dll
 
                     }
 
-                    if (TablePosition == 0) PCV_Values.Table3.Clear();
+                    if (TablePosition == 2 * PCV_Values.MapRows * 10) PCV_Values.Table3.Clear();
                     PCV_Values.Table3.AddRange(Table3Data);
                     PCV_Values.Table3Count = PCV_Values.Table3.Count;
 
@@ -906,7 +906,7 @@ namespace IXVELIA.PowerCommanderV_dll
 
                     }
 
-                    if (TablePosition == 0) PCV_Values.Table4.Clear();
+                    if (TablePosition == 3 * PCV_Values.MapRows * 10) PCV_Values.Table4.Clear();
                     PCV_Values.Table4.AddRange(Table4Data);
                     PCV_Values.Table4Count = PCV_Values.Table4.Count;
 
@@ -1069,9 +1069,9 @@ namespace IXVELIA.PowerCommanderV_dll
 
                 for (int i = 0; i < 60; i++)
                 {
-                    if ((j * 50) + i < notes.Length)
+                    if (50 + (j - 1) * 60 + i < notes.Length)
                     {
-                        commandString = commandString + " " + Convert.ToByte(notes[(j * 50) + i]).ToString("X");
+                        commandString = commandString + " " + Convert.ToByte(notes[50 + (j - 1) * 60 + i]).ToString("X");
                     }
                     else
                     {
@@ -1212,7 +1212,7 @@ namespace IXVELIA.PowerCommanderV_dll
                 if (j == NumberOfWriteOperation - 1)
                 {
                     WriteLength = TableLength - (j * 256);
-                    NumberOfFiles = ((WriteLength - 50) / 60) + 1;
+                    NumberOfFiles = (WriteLength - 50 + 59) / 60;
                 }
                 commandString = string.Empty;
                 commandString = "1C 46 00 00 04 00 " + IntToHexString(WriteLength + 10) + " " + IntToHexString(tableposition) + " 00 00 " + IntToHexString(WriteLength);
