@@ -61,6 +61,7 @@ namespace StandInUnits
             }
 
             byte command = report[3];
+            //Byte 1 names a table or a channel: the unit has four of each, and answers nothing about others.
             int n = report[4];
             if (n > 3) return;
             byte[] payload;
