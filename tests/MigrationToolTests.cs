@@ -35,25 +35,27 @@ namespace Tests
         public void Dispose()
         {
             Forms.ForEach(form => form.Dispose());
-            if (SavedPath != null)
-                Registry.SetValue(DataRoot, "path", SavedPath);
-            else
-                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\CV Dyn\DataRoot", true))
-                    if (key != null) key.DeleteValue("path", false);
+            SetDataFolder(SavedPath);
             Directory.Delete(Root, true);
         }
 
         string ZipPath { get { return Path.Combine(Root, "backup data.zip"); } }
         string LogPath { get { return Path.Combine(Root, "database migration.log"); } }
 
-        //Opens the tool on a data folder, or on none, and shows it as Application.Run would.
-        Form1 Open(string dataFolder)
+        //Names the data folder in the registry as the data-acquisition program does; null removes it.
+        static void SetDataFolder(object dataFolder)
         {
             if (dataFolder != null)
                 Registry.SetValue(DataRoot, "path", dataFolder);
             else
                 using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\CV Dyn\DataRoot"))
                     key.DeleteValue("path", false);
+        }
+
+        //Opens the tool on a data folder, or on none, and shows it as Application.Run would.
+        Form1 Open(string dataFolder)
+        {
+            SetDataFolder(dataFolder);
             Form1 form = null;
             Answering(DialogResult.OK, () => { form = new Form1(); form.Show(); });
             Forms.Add(form);
