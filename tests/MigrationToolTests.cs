@@ -186,6 +186,34 @@ namespace Tests
         }
 
         [Fact]
+        public void StartMigrationGoesNoFurtherWhenTheBackupFails()
+        {
+            //The data folder named in the registry is gone, as when its drive is not there.
+            Directory.Delete(Source, true);
+            Form1 form = Open(Source);
+
+            Click(form, "btnStartMigration_Click", DialogResult.Yes);
+
+            Assert.Equal("Backup failed", Get<Button>(form, "btnCreateBackup").Text);
+            Assert.Empty(Directory.GetFileSystemEntries(Root));
+        }
+
+        [Fact]
+        public void AMigrationThatFailsToMoveTheOldDataCanBeRunAgain()
+        {
+            //A file named Backup stands where the old data is to go.
+            File.WriteAllText(Path.Combine(Root, "Backup"), "");
+            Form1 form = Open(Source);
+
+            Click(form, "btnStartMigration_Click", DialogResult.Yes);
+
+            Assert.False(File.Exists(LogPath));
+            Assert.True(Directory.Exists(Source));
+            Assert.Equal(Source, Registry.GetValue(DataRoot, "path", null));
+            Assert.True(Get<Button>(Open(Source), "btnStartMigration").Enabled);
+        }
+
+        [Fact]
         public void StartMigrationAnsweredNoLeavesEverythingAsItWas()
         {
             Form1 form = Open(Source);

@@ -133,8 +133,8 @@ namespace ADS_Migration_tool
                     btnFindFolder.BackColor = Color.Lime;
 
 
-                    // The log is created when a migration starts, so its presence marks a run as
-                    // begun or finished.
+                    // The log is created when a migration starts and removed when its copy or move
+                    // fails, so its presence marks a run as finished or cut off.
                     if (File.Exists(TargetRootPath + @"\database migration.log"))
                     {
                         cb_DatabaseMigrated.Checked = true;
@@ -209,15 +209,16 @@ namespace ADS_Migration_tool
             {
                 sourcePath = Source_Path.Text = folderBrowserDialog1.SelectedPath;
                 TargetRootPath = Path.GetDirectoryName(Source_Path.Text);
-                // Today's date is added in the current culture's short date format.
-                Zip_Path.Text = zipfilePath = TargetRootPath + @"\backup data" + DateTime.Today.ToShortDateString() + ".zip";
+                // Today's date is added in the current culture's short date format, its slashes
+                // turned into dashes so that the date stays part of the file name.
+                Zip_Path.Text = zipfilePath = TargetRootPath + @"\backup data" + DateTime.Today.ToShortDateString().Replace('/', '-') + ".zip";
                 btnFindFolder.BackColor = Color.Lime;
             }
         }
 
         /// <summary>
         /// Zips the whole source folder to zipfilePath unless a file already exists there; an
-        /// existing file is left untouched and counted as the backup.
+        /// existing file is left untouched and counted as the backup. A zip that fails is removed.
         /// </summary>
         private void btnCreateBackup_Click(object sender, EventArgs e)
         {
@@ -262,8 +263,12 @@ namespace ADS_Migration_tool
             catch (Exception bp_ex)
             {
                 Cursor.Current = Cursors.Default;
-                btnCreateBackup.Text = "Backup ready";
-                btnCreateBackup.BackColor = Color.Lime;
+                // CreateFromDirectory makes the file before it reads the folder, so a failed zip
+                // would later pass for a backup.
+                if (File.Exists(zipfilePath)) File.Delete(zipfilePath);
+                btnCreateBackup.Text = "Backup failed";
+                btnCreateBackup.BackColor = Color.Red;
+                txtBusy.Text = "Backup failed";
                 MessageBox.Show(bp_ex.Message.ToString());
             }
         }
@@ -275,6 +280,7 @@ namespace ADS_Migration_tool
         /// </summary>
         private void btnStartMigration_Click(object sender, EventArgs e)
         {
+            StreamWriter log = null;
 
             try
             {
@@ -285,6 +291,8 @@ namespace ADS_Migration_tool
                 // Called directly so the backup always comes before the copy; an existing zip is
                 // reused.
                 btnCreateBackup_Click(sender, e);
+                // Without a backup nothing is copied or moved.
+                if (!File.Exists(zipfilePath)) return;
 
                 Cursor.Current = Cursors.WaitCursor;
 
@@ -316,10 +324,9 @@ namespace ADS_Migration_tool
                         // FileMode.Create would truncate an existing file, but this branch runs
                         // only when none exists.
                         fs = new FileStream(TargetRootPath + @"\database migration.log", FileMode.Create);
-                        var log = new StreamWriter(fs) { AutoFlush = true };
+                        log = new StreamWriter(fs) { AutoFlush = true };
                         // Redirecting Console sends every Console.WriteLine in CopyAll to the log;
-                        // AutoFlush writes each line immediately, so an exception still leaves the
-                        // log complete up to that point.
+                        // AutoFlush writes each line immediately.
                         Console.SetOut(log);
 
                         txtBusy.Text = "Migrating data...";
@@ -362,6 +369,14 @@ namespace ADS_Migration_tool
             catch (Exception bp_ex)
             {
                 Cursor.Current = Cursors.Default;
+                // A copy or move that failed takes its log away again, so the migration can be
+                // run once more; Console no longer writes to it.
+                if (log != null)
+                {
+                    Console.SetOut(TextWriter.Null);
+                    log.Close();
+                    File.Delete(TargetRootPath + @"\database migration.log");
+                }
                 MessageBox.Show(bp_ex.ToString());
             }
         }
