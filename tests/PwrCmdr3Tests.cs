@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using HID_Test_Application;
@@ -12,7 +14,7 @@ namespace Tests
     //PwrCmdr3's jobs, with the stand-in unit plugged in as a calling program would have it.
     public class PwrCmdr3Tests : IDisposable
     {
-        readonly PwrCmdr3Unit Unit = new PwrCmdr3Unit { SerialLetters = "PCIIIT", SerialNumber = 1234, MapVersion = 9, MapMaxRPM = 11000, TpsClosed = 100, TpsOpen = 900, TpsRaw = 300 };
+        readonly CuttingUnit Unit = new CuttingUnit { SerialLetters = "PCIIIT", SerialNumber = 1234, MapVersion = 9, MapMaxRPM = 11000, TpsClosed = 100, TpsOpen = 900, TpsRaw = 300 };
         PwrCmdr3 Library;
         bool Communicating;
 
@@ -56,6 +58,33 @@ namespace Tests
             Encoding.ASCII.GetBytes(notes).CopyTo(Unit.Notes, 0);
         }
 
+        //The stand-in unit, which can be made to cut its answer to one table's read short after the first report.
+        class CuttingUnit : PwrCmdr3Unit
+        {
+            public int CutTable = -1;
+
+            protected override void Receive(byte[] report, bool viaControlTransfer)
+            {
+                if (viaControlTransfer || report[3] != 0x10 || report[4] != CutTable)
+                    base.Receive(report, viaControlTransfer);
+                else
+                {
+                    byte[] first = new byte[InputReportByteLength];
+                    first[2] = 30;
+                    first[3] = 0x10;
+                    first[4] = report[4];
+                    Answer(first);
+                }
+            }
+        }
+
+        //The handles of the stand-in bus that lead to this test's unit.
+        int OpenHandles()
+        {
+            Dictionary<int, HidUnit> handles = (Dictionary<int, HidUnit>)typeof(HidUnit).GetField("Handles", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            return handles.Values.Count(unit => unit == Unit);
+        }
+
         PwrCmdr3values Started()
         {
             Library = new PwrCmdr3();
@@ -78,7 +107,10 @@ namespace Tests
         public void DevicePresentFollowsTheUnit()
         {
             Library = new PwrCmdr3();
+            int open = OpenHandles();
             Assert.True(Library.DevicePresent);
+            //A check closes the handles of the one before.
+            Assert.Equal(open, OpenHandles());
 
             HidUnit.Unplug(Unit);
             Assert.False(Library.DevicePresent);
@@ -150,6 +182,25 @@ namespace Tests
             Assert.True(Wait.Until(() => values.Table3[10] == -77));
             Assert.Equal(-77, values.IntTable3[10]);
             Assert.Equal(711, values.Table3Count);
+
+            //An answer cut short leaves the table as it was read last.
+            Unit.CutTable = 1;
+            Library.ReadTable(2);
+            Thread.Sleep(300);
+            Assert.Equal(Unit.Tables[1], values.Table2.ToArray());
+        }
+
+        [Fact]
+        public void WithoutStartCommunicationReadsAndStopWorkAndNoPollingStarts()
+        {
+            Library = new PwrCmdr3();
+            Library.StopCommunication();
+
+            Library.ReadTable(1);
+
+            Assert.True(Wait.Until(() => Library.PC3Values.Table1Count == 711));
+            Thread.Sleep(500);
+            Assert.Equal(0, Library.PC3Values.Chan1_RPM);
         }
 
         [Fact]
@@ -180,6 +231,13 @@ namespace Tests
             string notes = Library.ReadNotes();
 
             Assert.Equal("Changed on the unit", notes.TrimEnd('\0'));
+
+            //Also when the answer is analysed late, with the polling stopped and the thread pool busy.
+            Library.StopCommunication();
+            Thread.Sleep(200);
+            SetNotes("Changed once more");
+            Wait.KeepThreadPoolBusy(500);
+            Assert.Equal("Changed once more", Library.ReadNotes().TrimEnd('\0'));
         }
 
         [Fact]
@@ -193,6 +251,11 @@ namespace Tests
 
             values.Notes = null;
             Assert.Equal("Written by the test", Library.ReadNotes().TrimEnd('\0'));
+
+            //The unit keeps 771 characters of one byte each.
+            values.Notes = "\u20ACuro" + new string('n', 800);
+            Library.SendNotes();
+            Assert.Equal("?uro" + new string('n', 767), Encoding.ASCII.GetString(Unit.Notes));
         }
 
         [Fact]
@@ -213,6 +276,8 @@ namespace Tests
         public void StopCommunicationStopsThePolling()
         {
             PwrCmdr3values values = Started();
+            //A second start leaves only one polling timer to stop.
+            Assert.True(Library.StartCommunication());
             Assert.True(Wait.Until(() => values.Chan1_RPM == 2000));
 
             Library.StopCommunication();

@@ -68,6 +68,7 @@ namespace PowerCommander3_dll
         byte[] cmd04Result = new byte[27];
         int NumberOfInputBuffers = 70;
         StringBuilder DataSeriesString = new StringBuilder();
+        ManualResetEvent NotesRead = new ManualResetEvent(false);   //Set once the notes asked for have been analysed
         string[] Commands = {"20 00 00 20", "24 00 00 24", "22 00 00 22", "22 01 00 23", "22 02 00 20", "22 03 00 21"};
         HID_Test_Application.DeviceManagement _MyDeviceManagement = new HID_Test_Application.DeviceManagement();
         #endregion
@@ -137,6 +138,7 @@ namespace PowerCommander3_dll
 
             if (this.DevicePresent)
                 {
+                this.StopCommunication();           //A second start leaves no earlier polling behind
                 this.SetInputReportBufferSize(false);
                 string wakeUpCommand = "00 E1 00 00 03";
                 this.ExchangeInputAndOutputReports(true, wakeUpCommand, true);
@@ -200,7 +202,8 @@ namespace PowerCommander3_dll
         //read the device will stop, you should stop read/write timers if you want to kill it anyway
         public void StopCommunication()
             {
-            this.WriteTimer.Dispose();
+            if (this.WriteTimer != null) this.WriteTimer.Dispose();
+            this.WriteTimer = null;             //Reads and sends restart no polling after this
             }
 
 
@@ -223,13 +226,14 @@ namespace PowerCommander3_dll
         /// </summary>
         public string ReadNotes()
             {
-            this.WriteTimer.Dispose();
+            if (this.WriteTimer != null) this.WriteTimer.Dispose();
             System.Threading.Thread.Sleep(15);
+            this.NotesRead.Reset();
             this.LastCommand = "14 00 00 14";
             this.ReadAndWriteToDevice(false, this.LastCommand);
-            System.Threading.Thread.Sleep(150);
+            this.NotesRead.WaitOne(1000);           //The answer is analysed on another thread
 
-            this.WriteTimer = new System.Threading.Timer(ServiceWriteTimer, null, 350, WriteTimerInterval);   //2.01
+            if (this.WriteTimer != null) this.WriteTimer = new System.Threading.Timer(ServiceWriteTimer, null, 350, WriteTimerInterval);   //2.01
             return this.PC3values.Notes;
             }
         
@@ -238,7 +242,7 @@ namespace PowerCommander3_dll
         //reads the PC3 for the map details
         public void ReadTable(int TableNumber)
             {
-            this.WriteTimer.Dispose();
+            if (this.WriteTimer != null) this.WriteTimer.Dispose();
             System.Threading.Thread.Sleep(150);
             switch (TableNumber)
                 {
@@ -276,7 +280,7 @@ namespace PowerCommander3_dll
                     break;
                 }
 
-            this.WriteTimer = new System.Threading.Timer(ServiceWriteTimer, null, 350, WriteTimerInterval);   //2.01
+            if (this.WriteTimer != null) this.WriteTimer = new System.Threading.Timer(ServiceWriteTimer, null, 350, WriteTimerInterval);   //2.01
             }
         
 
@@ -365,7 +369,7 @@ namespace PowerCommander3_dll
         ///
         /// </summary>
         /// <param name="ar"></param>
-        private void GetInputReportData(IAsyncResult ar)
+        private void GetInputReportData(IAsyncResult ar, string command)
             {
             String inputReportBuffer = "";
             byte[] InputReportBuffer = new byte[0];
@@ -393,7 +397,8 @@ namespace PowerCommander3_dll
                         inputReportBuffer += InputReportBuffer[i].ToString("x");
                     inputReportBuffer += " ";
                     }
-                this.AnalyseData(InputReportBuffer);
+                lock (this.DataSeriesString)        //One answer at a time: the results share their buffers
+                    this.AnalyseData(InputReportBuffer, command);
                 }
             }
         
@@ -405,6 +410,7 @@ namespace PowerCommander3_dll
         /// <param name="Success"></param>
         private byte[] ReadInputReport(ref bool Success)
             {
+            string command = this.LastCommand;      //What is read now answers the command sent last
             byte[] InBuffer = new byte[this._MyHID.Capabilities.InputReportByteLength * this.NumberOfInputBuffers];
             for (int i = 0; i < InBuffer.Length; i++)
                 InBuffer[i] = 0xff;
@@ -414,8 +420,8 @@ namespace PowerCommander3_dll
                 {
                 HID_Test_Application.Hid.InputReport MyInputReport = new HID_Test_Application.Hid.InputReport();
                 ReadInputReportDelegate InputReportDelegate = new ReadInputReportDelegate(MyInputReport.Read);
-                InputReportDelegate.BeginInvoke(this._ReadHandle, this._HIDHandle, this._WriteHandle, ref this._MyDeviceDetected, ref InBuffer, ref Success, new AsyncCallback(GetInputReportData), InputReportDelegate);
-                //Reads the Data Asynchronously
+                InputReportDelegate.BeginInvoke(this._ReadHandle, this._HIDHandle, this._WriteHandle, ref this._MyDeviceDetected, ref InBuffer, ref Success, new AsyncCallback(ar => GetInputReportData(ar, command)), InputReportDelegate);
+                //Reads the Data Asynchronously, and analyses it as the answer to that command
                 }
             return InBuffer;
             }
@@ -452,6 +458,11 @@ namespace PowerCommander3_dll
 
 
                 this._MyDeviceDetected = false;
+                //The handles of an earlier search are closed before new ones are opened.
+                HID_Test_Application.FileIOApiDeclarations.CloseHandle(this._HIDHandle);
+                HID_Test_Application.FileIOApiDeclarations.CloseHandle(this._ReadHandle);
+                HID_Test_Application.FileIOApiDeclarations.CloseHandle(this._WriteHandle);
+                this._HIDHandle = this._ReadHandle = this._WriteHandle = -1;
                 myVendorId = (Int16)0x10B6;
                 myProductId = (Int16)0x0001;
 
@@ -529,7 +540,7 @@ namespace PowerCommander3_dll
         /// Takes a set of bytes, and ANALYSES THEM
         /// </summary>
         /// <param name="InBuffer"></param>
-        private void AnalyseData(byte[] InBuffer)
+        private void AnalyseData(byte[] InBuffer, string command)
             {
             int result;
             string results = string.Empty;
@@ -550,7 +561,12 @@ namespace PowerCommander3_dll
                     break;
                     }
                 }
-            switch (LastCommand)
+            if (DataSeriesString.Length > 80000)   //Keep the log small
+                DataSeriesString.Clear();
+            //A result counts only when this answer fills it; the channel setups stay valid for SendChannelSetup.
+            this.ValidCmd04Result = this.ValidCmd10Result = this.ValidCmd14Result = this.ValidCmd20Result = this.ValidCmd22Result = false;
+            this.ValidCmd30Result = this.ValidCmd32Result = this.ValidCmd34Result = this.ValidCmd38Result = this.ValidCmd3AResult = this.ValidCmd3CResult = false;
+            switch (command)
                 {
                 case "04 00 00 04":
                     results = string.Empty;
@@ -737,6 +753,7 @@ namespace PowerCommander3_dll
                         results = results + tempChar;
                         }
                     this.PC3Values.Notes = results;
+                    this.NotesRead.Set();
 
                     break;
 
@@ -1427,7 +1444,7 @@ namespace PowerCommander3_dll
                         }
                     if (this.ValidCmd3CResult == true)
                         {
-                        for (int i30 = 0; i30 < this.cmd04Result.Length; i30++)
+                        for (int i30 = 0; i30 < this.cmd3CResult.Length; i30++)
                             results = results + this.cmd3CResult[i30].ToString("X2") + " ";
                         DataSeriesString.AppendLine("Command 3C 00 00 3C");
                         DataSeriesString.AppendLine(results);
@@ -1508,14 +1525,14 @@ namespace PowerCommander3_dll
 
         public void SendNotes()
             {
-            this.WriteTimer.Dispose();		//Stop the data requests. We consider the PC3 very busy for the next command.
+            if (this.WriteTimer != null) this.WriteTimer.Dispose();		//Stop the data requests. We consider the PC3 very busy for the next command.
             System.Threading.Thread.Sleep(15);
             string strOutputReport;
             char[] NotesToWrite = new char[771];
             char[] tempChar = this.PC3Values.Notes.ToCharArray();
 
-            for (int n = 0; n < (tempChar.Length); n++)
-                NotesToWrite[n] = tempChar[n];
+            for (int n = 0; n < (tempChar.Length) && n < NotesToWrite.Length; n++)
+                NotesToWrite[n] = tempChar[n] > 255 ? '?' : tempChar[n];    //The PC3 keeps 771 notes of one byte each
             this.LastCommand = "15 00 00 15";
             this.ReadAndWriteToDevice(true, this.LastCommand);
             System.Threading.Thread.Sleep(5);
@@ -1528,14 +1545,14 @@ namespace PowerCommander3_dll
             strOutputReport = Convert.ToByte(NotesToWrite[770]).ToString("X");
             this.ReadAndWriteToDevice(true, strOutputReport);
 
-            this.WriteTimer = new System.Threading.Timer(ServiceWriteTimer, null, 350, WriteTimerInterval);   //2.01
+            if (this.WriteTimer != null) this.WriteTimer = new System.Threading.Timer(ServiceWriteTimer, null, 350, WriteTimerInterval);   //2.01
             }
         
 
 
         public void SendChannelSetup()
             {
-            this.WriteTimer.Dispose();		//Stop the data requests. We consider the PC3 very busy for the next command.
+            if (this.WriteTimer != null) this.WriteTimer.Dispose();		//Stop the data requests. We consider the PC3 very busy for the next command.
             System.Threading.Thread.Sleep(15);
             string strOutputReport;
 
@@ -1608,14 +1625,14 @@ namespace PowerCommander3_dll
                 }
             GetChannelSetup();	//Request back data.
 
-            this.WriteTimer = new System.Threading.Timer(ServiceWriteTimer, null, 350, WriteTimerInterval);   //2.01
+            if (this.WriteTimer != null) this.WriteTimer = new System.Threading.Timer(ServiceWriteTimer, null, 350, WriteTimerInterval);   //2.01
             }
         
 
 
         public void SendTable(int TableNumber)
             {
-            this.WriteTimer.Dispose();		//Stop the data requests. We consider the PC3 very busy for the next command.
+            if (this.WriteTimer != null) this.WriteTimer.Dispose();		//Stop the data requests. We consider the PC3 very busy for the next command.
             System.Threading.Thread.Sleep(15);
             string strOutputReport;
             switch (TableNumber)
@@ -1688,7 +1705,7 @@ namespace PowerCommander3_dll
                     break;
                 }
 
-            this.WriteTimer = new System.Threading.Timer(ServiceWriteTimer, null, 350, WriteTimerInterval);   //2.01
+            if (this.WriteTimer != null) this.WriteTimer = new System.Threading.Timer(ServiceWriteTimer, null, 350, WriteTimerInterval);   //2.01
             }
         }
     }
