@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using HID_Test_Application;
 using IXVELIA.PowerCommanderV_dll;
 using StandInUnits;
@@ -99,6 +100,15 @@ namespace Tests
         }
 
         [Fact]
+        public void ReadTableGivesUpWhenTheUnitIsGone()
+        {
+            Started();
+            HidUnit.Unplug(Unit);
+
+            Assert.True(Task.Run(() => Library.ReadTable(1)).Wait(5000));
+        }
+
+        [Fact]
         public void ReadTableTwiceReadsTheTableAnew()
         {
             PwrCmdrVvalues values = Started();
@@ -152,6 +162,13 @@ namespace Tests
             string notes = Library.ReadNotes();
 
             Assert.Equal("Notes of the unit", notes.TrimEnd('\0'));
+
+            //Also when the answer is analysed late, with the polling stopped and the thread pool busy.
+            Library.StopCommunication();
+            Thread.Sleep(200);
+            Encoding.ASCII.GetBytes("Changed once more").CopyTo(Unit.Memory, PwrCmdrVUnit.NotesAddress);
+            Wait.KeepThreadPoolBusy(500);
+            Assert.Equal("Changed once more", Library.ReadNotes().TrimEnd('\0'));
         }
 
         [Fact]
@@ -171,6 +188,8 @@ namespace Tests
         public void StopCommunicationStopsThePolling()
         {
             PwrCmdrVvalues values = Started();
+            //A second start leaves only one polling timer to stop.
+            Assert.True(Library.StartCommunication());
             Assert.True(Wait.Until(() => values.RPM == 3500));
 
             Library.StopCommunication();

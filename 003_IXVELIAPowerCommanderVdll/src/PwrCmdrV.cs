@@ -12,7 +12,7 @@ namespace IXVELIA.PowerCommanderV_dll
         private int CommandPointer;
         private const int WriteTimerInterval = 100;
         private PwrCmdrVvalues PCVvalues = new PwrCmdrVvalues();
-        private bool TransferBussy;
+        private volatile bool TransferBussy;
 
         //Values used with the Windows file API.
         private const int INVALID_HANDLE_VALUE = -1;
@@ -100,6 +100,8 @@ namespace IXVELIA.PowerCommanderV_dll
             
             if (DevicePresent)
             {
+                //A second start leaves no earlier polling behind.
+                StopCommunication();
                 SetInputReportBufferSize(false);
 
                 LastCommand = "Get Map Info Commande Code";
@@ -130,6 +132,8 @@ namespace IXVELIA.PowerCommanderV_dll
         public void StopCommunication()
         {
             if (WriteTimer != null) WriteTimer.Dispose();
+            //Reads and sends restart no polling after this.
+            WriteTimer = null;
         }
 
         public string DLLversion
@@ -139,14 +143,16 @@ namespace IXVELIA.PowerCommanderV_dll
 
         public string ReadNotes()
         {
-            WriteTimer.Dispose();
+            if (WriteTimer != null) WriteTimer.Dispose();
             System.Threading.Thread.Sleep(WriteTimerInterval);
 
             LastCommand = "Get Notes";
+            TransferBussy = true;
             ReadAndWriteToDevice(false, LastCommand);
-            System.Threading.Thread.Sleep(150);
+            //The answer is analysed on another thread: wait for it, as ReadTable does.
+            for (int wait = 0; TransferBussy == true && wait < 200; wait++) { System.Threading.Thread.Sleep(5); }
 
-            WriteTimer = new System.Threading.Timer(ServiceWriteTimer, null, 350, WriteTimerInterval);
+            if (WriteTimer != null) WriteTimer = new System.Threading.Timer(ServiceWriteTimer, null, 350, WriteTimerInterval);
 
             return (PCV_Values.Notes);
         }
@@ -157,7 +163,7 @@ namespace IXVELIA.PowerCommanderV_dll
             int NumberOfReadOperation = (TableLength / 256) + 1;
             int tablepos = 0;
             int ReadLength = 256;
-            WriteTimer.Dispose();
+            if (WriteTimer != null) WriteTimer.Dispose();
             System.Threading.Thread.Sleep(WriteTimerInterval);
 
             //Calc start adress in device table.
@@ -202,11 +208,12 @@ namespace IXVELIA.PowerCommanderV_dll
                 
                 ReadAndWriteToDevice(false, CommandString);
 
-                while (TransferBussy == true) { System.Threading.Thread.Sleep(5); }
+                //A part whose answer does not come within a second is given up.
+                for (int wait = 0; TransferBussy == true && wait < 200; wait++) { System.Threading.Thread.Sleep(5); }
             }
 
             System.Threading.Thread.Sleep(WriteTimerInterval);
-            WriteTimer = new System.Threading.Timer(ServiceWriteTimer, null, 350, WriteTimerInterval);
+            if (WriteTimer != null) WriteTimer = new System.Threading.Timer(ServiceWriteTimer, null, 350, WriteTimerInterval);
         }
 
         //*************************************************
@@ -361,7 +368,7 @@ namespace IXVELIA.PowerCommanderV_dll
 
         //*************************************************
         // Asynchronous read callback
-        private void GetInputReportData(IAsyncResult ar)
+        private void GetInputReportData(IAsyncResult ar, string command)
         {                                   
             string Data;
             Byte[] readBuffer = new Byte[0];
@@ -396,7 +403,7 @@ namespace IXVELIA.PowerCommanderV_dll
                     }
                     Data = Data + " ";
                 }
-                AnalyseData(readBuffer);
+                AnalyseData(readBuffer, command);
             }
 
         } // end of GetInputReportData  
@@ -408,6 +415,8 @@ namespace IXVELIA.PowerCommanderV_dll
         // rather than waiting to either receive a report or to time out.
         private Byte[] ReadInputReport(ref bool Success)
         {
+            //What is read now answers the command sent last, whatever LastCommand is by the time it is analysed.
+            string command = LastCommand;
             Byte[] readBuffer = new Byte[_MyHID.Capabilities.InputReportByteLength * NumberOfInputReports];
             for (int i = 0; i < readBuffer.Length; i++)
             {
@@ -422,7 +431,7 @@ namespace IXVELIA.PowerCommanderV_dll
                 HID_Test_Application.Hid.InputReport MyInputReport = new HID_Test_Application.Hid.InputReport();
                 
                 ReadInputReportDelegate MyReadInputReportDelegate = new ReadInputReportDelegate(MyInputReport.Read);
-                MyReadInputReportDelegate.BeginInvoke(_ReadHandle, _HIDHandle, _WriteHandle, ref _MyDeviceDetected, ref readBuffer, ref Success, new AsyncCallback(GetInputReportData), MyReadInputReportDelegate);
+                MyReadInputReportDelegate.BeginInvoke(_ReadHandle, _HIDHandle, _WriteHandle, ref _MyDeviceDetected, ref readBuffer, ref Success, new AsyncCallback(ar => GetInputReportData(ar, command)), MyReadInputReportDelegate);
             }
             else
             {
@@ -457,6 +466,12 @@ namespace IXVELIA.PowerCommanderV_dll
             {
                 hidGuid = Guid.Empty;
                 _MyDeviceDetected = false;
+
+                // The handles of an earlier search are closed before new ones are opened.
+                HID_Test_Application.FileIOApiDeclarations.CloseHandle(_HIDHandle);
+                HID_Test_Application.FileIOApiDeclarations.CloseHandle(_ReadHandle);
+                HID_Test_Application.FileIOApiDeclarations.CloseHandle(_WriteHandle);
+                _HIDHandle = _ReadHandle = _WriteHandle = INVALID_HANDLE_VALUE;
 
             // Values for the SECURITY_ATTRIBUTES structure:
                 Security.lpSecurityDescriptor = 0;
@@ -605,7 +620,7 @@ namespace IXVELIA.PowerCommanderV_dll
             return Convert.ToDouble(d);
         }
 
-        private void AnalyseData(Byte[] InBuffer)
+        private void AnalyseData(Byte[] InBuffer, string command)
         {
             string dataString = string.Empty;
             Int32ToByte byteVal;
@@ -649,7 +664,7 @@ namespace IXVELIA.PowerCommanderV_dll
             int buffl = dataString.Length;
             buffl = PCV_Values.Diagnostics.Length;
             
-            switch (LastCommand)
+            switch (command)
             {
                 case "05 00":
                     { 
@@ -924,13 +939,13 @@ namespace IXVELIA.PowerCommanderV_dll
                     List<byte> notes = new List<byte>();
                     for (int i = 0; i < 55; i++)
                     {
-                        notes.Add(InBuffer[i + 10]);
+                        notes.Add(InBuffer[(pos * 65) + i + 10]);
                     }
                     for (int j = 1; j <= 4; j++)
                     {
                         for (int i = 0; i < 60; i++)
                         {
-                            notes.Add(InBuffer[(j * 65) + 5 + i]);
+                            notes.Add(InBuffer[((pos + j) * 65) + 5 + i]);
                         }
                     }
                     string notestring = string.Empty;
@@ -939,6 +954,7 @@ namespace IXVELIA.PowerCommanderV_dll
                         notestring = notestring + char.ConvertFromUtf32(notes[k]);
                     }
                     PCVvalues.Notes = notestring;
+                    TransferBussy = false;
                     break;
                 default:
                     TransferBussy = false;
@@ -1040,7 +1056,7 @@ namespace IXVELIA.PowerCommanderV_dll
         
         public void SendNotes()
         {
-            WriteTimer.Dispose();
+            if (WriteTimer != null) WriteTimer.Dispose();
             System.Threading.Thread.Sleep(15);
             string commandString;
 
@@ -1089,7 +1105,7 @@ namespace IXVELIA.PowerCommanderV_dll
                 System.Threading.Thread.Sleep(2);
             }
 
-            WriteTimer = new System.Threading.Timer(ServiceWriteTimer, null, 350, WriteTimerInterval);
+            if (WriteTimer != null) WriteTimer = new System.Threading.Timer(ServiceWriteTimer, null, 350, WriteTimerInterval);
         }
 
         
@@ -1097,7 +1113,7 @@ namespace IXVELIA.PowerCommanderV_dll
         public void SendTable(int TableNumber)
         {
             string commandString = string.Empty;
-            WriteTimer.Dispose();
+            if (WriteTimer != null) WriteTimer.Dispose();
             System.Threading.Thread.Sleep(15);
 
             int TableLength = PCV_Values.MapRows * 10;
@@ -1267,7 +1283,7 @@ namespace IXVELIA.PowerCommanderV_dll
             }
 
             ReadAndWriteToDevice(true, commandString);
-            WriteTimer = new System.Threading.Timer(ServiceWriteTimer, null, 350, WriteTimerInterval);
+            if (WriteTimer != null) WriteTimer = new System.Threading.Timer(ServiceWriteTimer, null, 350, WriteTimerInterval);
 
         }                
             
