@@ -546,7 +546,7 @@ namespace PowerCommander3_dll
             string results = string.Empty;
             int NumberOfReports = InBuffer.Length / 33;
             byte[,] DecodedData = new byte[NumberOfReports, 33]; //Report Length = 33, including report number
-            int cmd04ResultPointer = 0; //points to memory for longer strings
+            int resultPointer = 0; //points to memory for longer strings
             int i;
 
             for (i = 0; i < NumberOfReports; i++)
@@ -573,14 +573,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x04) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < this.cmd04Result.Length)))
+                            ((resultPointer > 0) && (resultPointer < this.cmd04Result.Length)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd04Result[cmd04ResultPointer] = DecodedData[i, j + 3];
-                                cmd04ResultPointer++;
+                                this.cmd04Result[resultPointer] = DecodedData[i, j + 3];
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == this.cmd04Result.Length)
+                            if (resultPointer == this.cmd04Result.Length)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd04Result = true;
@@ -601,14 +601,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x10) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < this.cmd10Result.Length)))
+                            ((resultPointer > 0) && (resultPointer < this.cmd10Result.Length)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd10Result[cmd04ResultPointer] = (sbyte)(DecodedData[i, j + 3] - 100);
-                                cmd04ResultPointer++;
+                                this.cmd10Result[resultPointer] = (sbyte)(DecodedData[i, j + 3] - 100);
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == this.cmd10Result.Length)
+                            if (resultPointer == this.cmd10Result.Length)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd10Result = true;
@@ -633,14 +633,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x10) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < cmd10Result.Length)))
+                            ((resultPointer > 0) && (resultPointer < cmd10Result.Length)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd10Result[cmd04ResultPointer] = (sbyte)(DecodedData[i, j + 3] - 100);
-                                cmd04ResultPointer++;
+                                this.cmd10Result[resultPointer] = (sbyte)(DecodedData[i, j + 3] - 100);
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == this.cmd10Result.Length)
+                            if (resultPointer == this.cmd10Result.Length)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd10Result = true;
@@ -665,14 +665,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x10) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < cmd10Result.Length)))
+                            ((resultPointer > 0) && (resultPointer < cmd10Result.Length)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd10Result[cmd04ResultPointer] = (sbyte)(DecodedData[i, j + 3] - 100);
-                                cmd04ResultPointer++;
+                                this.cmd10Result[resultPointer] = (sbyte)(DecodedData[i, j + 3] - 100);
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == cmd10Result.Length)
+                            if (resultPointer == cmd10Result.Length)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd10Result = true;
@@ -697,14 +697,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x10) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < cmd10Result.Length)))
+                            ((resultPointer > 0) && (resultPointer < cmd10Result.Length)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd10Result[cmd04ResultPointer] = (sbyte)(DecodedData[i, j + 3] - 100);
-                                cmd04ResultPointer++;
+                                this.cmd10Result[resultPointer] = (sbyte)(DecodedData[i, j + 3] - 100);
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == cmd10Result.Length)
+                            if (resultPointer == cmd10Result.Length)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd10Result = true;
@@ -728,21 +728,21 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x14) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < this.cmd14Result.Length)))
+                            ((resultPointer > 0) && (resultPointer < this.cmd14Result.Length)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd14Result[cmd04ResultPointer] = DecodedData[i, j + 3];
-                                cmd04ResultPointer++;
+                                this.cmd14Result[resultPointer] = DecodedData[i, j + 3];
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == this.cmd14Result.Length)
+                            if (resultPointer == this.cmd14Result.Length)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd14Result = true;
                                 }
                             }
                         }
-                    if (cmd04ResultPointer > 0 && (this.ValidCmd14Result == false))
+                    if (resultPointer > 0 && (this.ValidCmd14Result == false))
                        return;//only break to save time if we have received a packet
                     if (this.ValidCmd14Result == false)
                        break;
@@ -761,14 +761,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x20) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < 15)))
+                            ((resultPointer > 0) && (resultPointer < 15)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd20Result[cmd04ResultPointer] = DecodedData[i, j + 3];
-                                cmd04ResultPointer++;
+                                this.cmd20Result[resultPointer] = DecodedData[i, j + 3];
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == 15)
+                            if (resultPointer == 15)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd20Result = true;
@@ -792,14 +792,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x22) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < 13)))
+                            ((resultPointer > 0) && (resultPointer < 13)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd22Result[cmd04ResultPointer] = DecodedData[i, j + 3];
-                                cmd04ResultPointer++;
+                                this.cmd22Result[resultPointer] = DecodedData[i, j + 3];
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == 13)
+                            if (resultPointer == 13)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd22Result = true;
@@ -826,14 +826,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x22) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < 13)))
+                            ((resultPointer > 0) && (resultPointer < 13)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd22Result[cmd04ResultPointer] = DecodedData[i, j + 3];
-                                cmd04ResultPointer++;
+                                this.cmd22Result[resultPointer] = DecodedData[i, j + 3];
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == 13)
+                            if (resultPointer == 13)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd22Result = true;
@@ -860,14 +860,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x22) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < 13)))
+                            ((resultPointer > 0) && (resultPointer < 13)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd22Result[cmd04ResultPointer] = DecodedData[i, j + 3];
-                                cmd04ResultPointer++;
+                                this.cmd22Result[resultPointer] = DecodedData[i, j + 3];
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == 13)
+                            if (resultPointer == 13)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd22Result = true;
@@ -894,14 +894,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x22) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < 13)))
+                            ((resultPointer > 0) && (resultPointer < 13)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd22Result[cmd04ResultPointer] = DecodedData[i, j + 3];
-                                cmd04ResultPointer++;
+                                this.cmd22Result[resultPointer] = DecodedData[i, j + 3];
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == 13)
+                            if (resultPointer == 13)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd22Result = true;
@@ -928,14 +928,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x24) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < 15)))
+                            ((resultPointer > 0) && (resultPointer < 15)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd20Result[cmd04ResultPointer] = DecodedData[i, j + 3];
-                                cmd04ResultPointer++;
+                                this.cmd20Result[resultPointer] = DecodedData[i, j + 3];
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == 15)
+                            if (resultPointer == 15)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd20Result = true;
@@ -959,14 +959,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x30) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < this.cmd30Result.Length)))
+                            ((resultPointer > 0) && (resultPointer < this.cmd30Result.Length)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd30Result[cmd04ResultPointer] = DecodedData[i, j + 3];
-                                cmd04ResultPointer++;
+                                this.cmd30Result[resultPointer] = DecodedData[i, j + 3];
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == this.cmd30Result.Length)
+                            if (resultPointer == this.cmd30Result.Length)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd30Result = true;
@@ -986,14 +986,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x32) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < this.cmd32Result.Length)))
+                            ((resultPointer > 0) && (resultPointer < this.cmd32Result.Length)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd32Result[cmd04ResultPointer] = DecodedData[i, j + 3];
-                                cmd04ResultPointer++;
+                                this.cmd32Result[resultPointer] = DecodedData[i, j + 3];
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == this.cmd32Result.Length)
+                            if (resultPointer == this.cmd32Result.Length)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd32Result = true;
@@ -1018,14 +1018,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x34) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < this.cmd34Result.Length)))
+                            ((resultPointer > 0) && (resultPointer < this.cmd34Result.Length)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd34Result[cmd04ResultPointer] = DecodedData[i, j + 3];
-                                cmd04ResultPointer++;
+                                this.cmd34Result[resultPointer] = DecodedData[i, j + 3];
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == this.cmd34Result.Length)
+                            if (resultPointer == this.cmd34Result.Length)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd34Result = true;
@@ -1044,14 +1044,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x34) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < this.cmd34Result.Length)))
+                            ((resultPointer > 0) && (resultPointer < this.cmd34Result.Length)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd34Result[cmd04ResultPointer] = DecodedData[i, j + 3];
-                                cmd04ResultPointer++;
+                                this.cmd34Result[resultPointer] = DecodedData[i, j + 3];
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == this.cmd34Result.Length)
+                            if (resultPointer == this.cmd34Result.Length)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd34Result = true;
@@ -1070,14 +1070,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x34) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < this.cmd34Result.Length)))
+                            ((resultPointer > 0) && (resultPointer < this.cmd34Result.Length)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd34Result[cmd04ResultPointer] = DecodedData[i, j + 3];
-                                cmd04ResultPointer++;
+                                this.cmd34Result[resultPointer] = DecodedData[i, j + 3];
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == this.cmd34Result.Length)
+                            if (resultPointer == this.cmd34Result.Length)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd34Result = true;
@@ -1096,14 +1096,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x34) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < this.cmd34Result.Length)))
+                            ((resultPointer > 0) && (resultPointer < this.cmd34Result.Length)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd34Result[cmd04ResultPointer] = DecodedData[i, j + 3];
-                                cmd04ResultPointer++;
+                                this.cmd34Result[resultPointer] = DecodedData[i, j + 3];
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == this.cmd34Result.Length)
+                            if (resultPointer == this.cmd34Result.Length)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd34Result = true;
@@ -1122,14 +1122,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x34) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < this.cmd34Result.Length)))
+                            ((resultPointer > 0) && (resultPointer < this.cmd34Result.Length)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd34Result[cmd04ResultPointer] = DecodedData[i, j + 3];
-                                cmd04ResultPointer++;
+                                this.cmd34Result[resultPointer] = DecodedData[i, j + 3];
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == this.cmd34Result.Length)
+                            if (resultPointer == this.cmd34Result.Length)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd34Result = true;
@@ -1148,14 +1148,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x34) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < this.cmd34Result.Length)))
+                            ((resultPointer > 0) && (resultPointer < this.cmd34Result.Length)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd34Result[cmd04ResultPointer] = DecodedData[i, j + 3];
-                                cmd04ResultPointer++;
+                                this.cmd34Result[resultPointer] = DecodedData[i, j + 3];
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == this.cmd34Result.Length)
+                            if (resultPointer == this.cmd34Result.Length)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd34Result = true;
@@ -1174,14 +1174,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x34) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < this.cmd34Result.Length)))
+                            ((resultPointer > 0) && (resultPointer < this.cmd34Result.Length)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd34Result[cmd04ResultPointer] = DecodedData[i, j + 3];
-                                cmd04ResultPointer++;
+                                this.cmd34Result[resultPointer] = DecodedData[i, j + 3];
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == this.cmd34Result.Length)
+                            if (resultPointer == this.cmd34Result.Length)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd34Result = true;
@@ -1200,14 +1200,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x34) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < this.cmd34Result.Length)))
+                            ((resultPointer > 0) && (resultPointer < this.cmd34Result.Length)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd34Result[cmd04ResultPointer] = DecodedData[i, j + 3];
-                                cmd04ResultPointer++;
+                                this.cmd34Result[resultPointer] = DecodedData[i, j + 3];
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == this.cmd34Result.Length)
+                            if (resultPointer == this.cmd34Result.Length)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd34Result = true;
@@ -1226,14 +1226,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x36) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < 0x13)))
+                            ((resultPointer > 0) && (resultPointer < 0x13)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd3600Result[cmd04ResultPointer] = DecodedData[i, j + 3];
-                                cmd04ResultPointer++;
+                                this.cmd3600Result[resultPointer] = DecodedData[i, j + 3];
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == 0x13)
+                            if (resultPointer == 0x13)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd3600Result = true;
@@ -1261,14 +1261,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x36) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < 0x13)))
+                            ((resultPointer > 0) && (resultPointer < 0x13)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd3601Result[cmd04ResultPointer] = DecodedData[i, j + 3];
-                                cmd04ResultPointer++;
+                                this.cmd3601Result[resultPointer] = DecodedData[i, j + 3];
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == 0x13)
+                            if (resultPointer == 0x13)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd3601Result = true;
@@ -1296,14 +1296,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x36) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < 0x13)))
+                            ((resultPointer > 0) && (resultPointer < 0x13)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd3602Result[cmd04ResultPointer] = DecodedData[i, j + 3];
-                                cmd04ResultPointer++;
+                                this.cmd3602Result[resultPointer] = DecodedData[i, j + 3];
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == 0x13)
+                            if (resultPointer == 0x13)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd3602Result = true;
@@ -1331,14 +1331,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x36) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < 0x13)))
+                            ((resultPointer > 0) && (resultPointer < 0x13)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd3603Result[cmd04ResultPointer] = DecodedData[i, j + 3];
-                                cmd04ResultPointer++;
+                                this.cmd3603Result[resultPointer] = DecodedData[i, j + 3];
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == 0x13)
+                            if (resultPointer == 0x13)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd3603Result = true;
@@ -1366,14 +1366,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x38) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < this.cmd38Result.Length)))
+                            ((resultPointer > 0) && (resultPointer < this.cmd38Result.Length)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd38Result[cmd04ResultPointer] = DecodedData[i, j + 3];
-                                cmd04ResultPointer++;
+                                this.cmd38Result[resultPointer] = DecodedData[i, j + 3];
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == this.cmd38Result.Length)
+                            if (resultPointer == this.cmd38Result.Length)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd38Result = true;
@@ -1393,14 +1393,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x3A) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < this.cmd3AResult.Length)))
+                            ((resultPointer > 0) && (resultPointer < this.cmd3AResult.Length)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd3AResult[cmd04ResultPointer] = DecodedData[i, j + 3];
-                                cmd04ResultPointer++;
+                                this.cmd3AResult[resultPointer] = DecodedData[i, j + 3];
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == this.cmd3AResult.Length)
+                            if (resultPointer == this.cmd3AResult.Length)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd3AResult = true;
@@ -1428,14 +1428,14 @@ namespace PowerCommander3_dll
                     for (i = 0; i < NumberOfReports; i++)
                         {
                         if ((DecodedData[i, 3] == 0x3C) ||
-                            ((cmd04ResultPointer > 0) && (cmd04ResultPointer < this.cmd3CResult.Length)))
+                            ((resultPointer > 0) && (resultPointer < this.cmd3CResult.Length)))
                             {
                             for (int j = 0; j < DecodedData[i, 2]; j++)
                                 {
-                                this.cmd3CResult[cmd04ResultPointer] = DecodedData[i, j + 3];
-                                cmd04ResultPointer++;
+                                this.cmd3CResult[resultPointer] = DecodedData[i, j + 3];
+                                resultPointer++;
                                 }
-                            if (cmd04ResultPointer == this.cmd3CResult.Length)
+                            if (resultPointer == this.cmd3CResult.Length)
                                 {
                                 i = NumberOfReports;//finish the for loop faster
                                 this.ValidCmd3CResult = true;
