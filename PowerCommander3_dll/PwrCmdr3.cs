@@ -289,9 +289,6 @@ namespace PowerCommander3_dll
         // strings easy as the HID class use a reference to a send buffer and a read buffer in order to speed up asynchronise read/write operations
         private void ExchangeInputAndOutputReports(bool writeOnly, string commandString, bool UseControlTransfer)
             {
-            {
-            string outputReportBuffer = "";
-            int i;
             byte[] OutputReportBuffer;
             bool success = false; //assume write failure
             int ReadTimeout = 38;
@@ -335,19 +332,6 @@ namespace PowerCommander3_dll
                             HID_Test_Application.Hid.OutputReport myOutputReport = new HID_Test_Application.Hid.OutputReport();                                                                        
                             success = myOutputReport.Write(OutputReportBuffer, this._WriteHandle);
                             }
-
-                        if (success == true)
-                            {
-                            outputReportBuffer = string.Empty;
-                            for (i = 1; i < OutputReportBuffer.Length; i++)
-                                {
-                                if ((OutputReportBuffer[i].ToString("x")).Length < 2)
-                                    outputReportBuffer = outputReportBuffer + "0" + OutputReportBuffer[i].ToString("x");
-                                else
-                                    outputReportBuffer += OutputReportBuffer[i].ToString("x");
-                                outputReportBuffer += " ";
-                                }
-                            }
                         }
                     if (writeOnly == false)
                         {
@@ -361,7 +345,6 @@ namespace PowerCommander3_dll
                 {
                 }
             }
-            }
 
 
 
@@ -371,32 +354,13 @@ namespace PowerCommander3_dll
         /// <param name="ar"></param>
         private void GetInputReportData(IAsyncResult ar, string command)
             {
-            String inputReportBuffer = "";
             byte[] InputReportBuffer = new byte[0];
-            int i;
             bool success = false;
             ReadInputReportDelegate MyGetInputReport = (ReadInputReportDelegate)ar.AsyncState;
             MyGetInputReport.EndInvoke(ref this._MyDeviceDetected, ref InputReportBuffer, ref success, ar);
 
             if ((ar.IsCompleted == true) & (success == true))
                 {
-                inputReportBuffer = string.Empty;
-                int NextReport = 0;
-                for (i = 0; i < InputReportBuffer.Length; i++)
-                    {
-                    if ((i / 33) != NextReport)
-                        {
-                        NextReport++;
-                        inputReportBuffer = inputReportBuffer + NextReport.ToString()+" ";
-                        inputReportBuffer = string.Empty;
-                        }
-
-                    if ((InputReportBuffer[i].ToString("x")).Length < 2)
-                        inputReportBuffer = inputReportBuffer + "0" + InputReportBuffer[i].ToString("x");
-                    else
-                        inputReportBuffer += InputReportBuffer[i].ToString("x");
-                    inputReportBuffer += " ";
-                    }
                 lock (this.DataSeriesString)        //One answer at a time: the results share their buffers
                     this.AnalyseData(InputReportBuffer, command);
                 }
@@ -463,12 +427,11 @@ namespace PowerCommander3_dll
                 HID_Test_Application.FileIOApiDeclarations.CloseHandle(this._ReadHandle);
                 HID_Test_Application.FileIOApiDeclarations.CloseHandle(this._WriteHandle);
                 this._HIDHandle = this._ReadHandle = this._WriteHandle = -1;
-                myVendorId = (Int16)0x10B6;
-                myProductId = (Int16)0x0001;
+                myVendorId = 0x10B6;
+                myProductId = 0x0001;
 
                 HID_Test_Application.HidApiDeclarations.HidD_GetHidGuid(ref hidGuid);
 
-                String MyString = hidGuid.ToString();
                 DevicePresent = this._MyDeviceManagement.FindDeviceFromGuid(hidGuid, ref DevicePathName);
 
                 if (DevicePresent)
@@ -779,7 +742,7 @@ namespace PowerCommander3_dll
                         break;
                     for (int i20 = 0; i20 < 15; i20++)
                         results = results + this.cmd20Result[i20].ToString("X2") + " ";
-                    result = (int)this.cmd20Result[3] * 256;
+                    result = this.cmd20Result[3] * 256;
                     result = result + this.cmd20Result[2];
                     this.PC3values.TpsValue = result;
                     if ((this.PC3values.TpsOpen - this.PC3values.TpsClosed) > 0)
@@ -946,7 +909,7 @@ namespace PowerCommander3_dll
                         break;
                     for (int i20 = 0; i20 < 15; i20++)
                         results = results + this.cmd20Result[i20].ToString("X2") + " ";
-                    result = (int)this.cmd20Result[3] * 256;
+                    result = this.cmd20Result[3] * 256;
                     result = result + this.cmd20Result[2];
                     this.PC3values.TpsValue = result;
                     if ((this.PC3values.TpsOpen - this.PC3values.TpsClosed) > 0)
@@ -1004,10 +967,10 @@ namespace PowerCommander3_dll
                         break;
                     for (int i32 = 0; i32 < this.cmd32Result.Length; i32++)
                         results = results + this.cmd32Result[i32].ToString("X2") + " ";
-                    result = (int)this.cmd32Result[19] * 256;
+                    result = this.cmd32Result[19] * 256;
                     result = result + this.cmd32Result[18];
                     this.PC3values.TpsOpen = result;
-                    result = (int)this.cmd32Result[3] * 256;
+                    result = this.cmd32Result[3] * 256;
                     result = result + this.cmd32Result[2];
                     this.PC3values.TpsClosed = result;
                     DataSeriesString.AppendLine("Command 32 00 00 32");
