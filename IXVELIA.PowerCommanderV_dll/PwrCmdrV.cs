@@ -349,7 +349,7 @@ namespace IXVELIA.PowerCommanderV_dll
                     if (!(writeOnly))
                     {
                         System.Threading.Thread.Sleep(WaitTime);
-                        Byte[] dummy = ReadInputReport(ref Success);
+                        ReadInputReport(ref Success);
                     }
                 }
                 else
@@ -370,7 +370,6 @@ namespace IXVELIA.PowerCommanderV_dll
         // Asynchronous read callback
         private void GetInputReportData(IAsyncResult ar, string command)
         {                                   
-            string Data;
             Byte[] readBuffer = new Byte[0];
             bool Success = false;
 
@@ -382,27 +381,6 @@ namespace IXVELIA.PowerCommanderV_dll
 
             if (ar.IsCompleted & Success)
             {
-                Data = string.Empty;
-                int ReportNr = 0;
-
-                for (int i = 0; i < readBuffer.Length; i++)
-                {
-                    if ((i / 33) != ReportNr)
-                    {
-                        ReportNr++;
-                        Data = Data + ReportNr.ToString() + " ";
-                        Data = string.Empty;
-                    }
-                    if (readBuffer[i].ToString("x").Length < 2)
-                    {
-                        Data = Data + "0" + readBuffer[i].ToString("x");
-                    }
-                    else
-                    {
-                        Data = Data + readBuffer[i].ToString("x");
-                    }
-                    Data = Data + " ";
-                }
                 AnalyseData(readBuffer, command);
             }
 
@@ -483,7 +461,6 @@ namespace IXVELIA.PowerCommanderV_dll
 
                 // Get the device's GUID: Guid is short for Globally Unique identifier.
                 HID_Test_Application.HidApiDeclarations.HidD_GetHidGuid(ref hidGuid);
-                string hidstring = hidGuid.ToString();
 
                 deviceFound = _MyDeviceManagement.FindDeviceFromGuid(hidGuid, ref devicePathName);
 
@@ -659,10 +636,7 @@ namespace IXVELIA.PowerCommanderV_dll
                 dataString += "\r\n";
             }
 
-            PCVvalues.Diagnostics += "Input report: \r\n" + dataString.ToString() + "\r\n";
-            
-            int buffl = dataString.Length;
-            buffl = PCV_Values.Diagnostics.Length;
+            PCVvalues.Diagnostics += "Input report: \r\n" + dataString + "\r\n";
             
             switch (command)
             {
@@ -1041,7 +1015,7 @@ namespace IXVELIA.PowerCommanderV_dll
         {
             //Use this function to read Input Reports.
             bool success = true;
-            Byte[] MyBuff = ReadInputReport(ref success);
+            ReadInputReport(ref success);
         }
 
         private void ServiceWriteTimer(object ar)
@@ -1230,7 +1204,6 @@ namespace IXVELIA.PowerCommanderV_dll
                     WriteLength = TableLength - (j * 256);
                     NumberOfFiles = (WriteLength - 50 + 59) / 60;
                 }
-                commandString = string.Empty;
                 commandString = "1C 46 00 00 04 00 " + IntToHexString(WriteLength + 10) + " " + IntToHexString(tableposition) + " 00 00 " + IntToHexString(WriteLength);
 
                 for (int i = 0; i < 50; i++)
@@ -1245,7 +1218,6 @@ namespace IXVELIA.PowerCommanderV_dll
                         commandString += " 00";
                     }
                 }
-                int buffl=commandString.Length;
                 ReadAndWriteToDevice(true, commandString);
                 System.Threading.Thread.Sleep(2);
 
@@ -1271,7 +1243,6 @@ namespace IXVELIA.PowerCommanderV_dll
                             }
                         }
 
-                        buffl=commandString.Length;
                         ReadAndWriteToDevice(true, commandString);
                         System.Threading.Thread.Sleep(2);
                     }
