@@ -1263,7 +1263,7 @@ namespace IXVELIA.PowerCommanderV_dll
             int result = 0;
             if (input <= 160)
             {
-                result = (input - WriteTimerInterval);
+                result = (input - 100);
             }
             else
             {
@@ -1277,7 +1277,7 @@ namespace IXVELIA.PowerCommanderV_dll
             byte bwt = 0;
             if (input <= 60)
             {
-                input += WriteTimerInterval;
+                input += 100;
             }
             else
             {
