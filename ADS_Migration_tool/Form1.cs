@@ -269,7 +269,7 @@ namespace ADS_Migration_tool
                 btnCreateBackup.Text = "Backup failed";
                 btnCreateBackup.BackColor = Color.Red;
                 txtBusy.Text = "Backup failed";
-                MessageBox.Show(bp_ex.Message.ToString());
+                MessageBox.Show(bp_ex.Message);
             }
         }
 
