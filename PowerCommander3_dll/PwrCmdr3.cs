@@ -69,6 +69,7 @@ namespace PowerCommander3_dll
         int NumberOfInputBuffers = 70;
         StringBuilder DataSeriesString = new StringBuilder();
         ManualResetEvent NotesRead = new ManualResetEvent(false);   //Set once the notes asked for have been analysed
+        AutoResetEvent DeviceFree = new AutoResetEvent(true);       //Taken by one exchange from its write to the end of its read
         string[] Commands = {"20 00 00 20", "24 00 00 24", "22 00 00 22", "22 01 00 23", "22 02 00 20", "22 03 00 21"};
         HID_Test_Application.DeviceManagement _MyDeviceManagement = new HID_Test_Application.DeviceManagement();
         #endregion
@@ -292,6 +293,8 @@ namespace PowerCommander3_dll
             byte[] OutputReportBuffer;
             bool success = false; //assume write failure
             int ReadTimeout = 38;
+            bool readPending = false;               //The read's callback frees the device
+            this.DeviceFree.WaitOne();              //One exchange at a time on the device
             try
                 {
                 if (_ReadHandle != -1 & _WriteHandle != -1)
@@ -336,7 +339,8 @@ namespace PowerCommander3_dll
                     if (writeOnly == false)
                         {
                         System.Threading.Thread.Sleep(ReadTimeout);
-                        this.ReadInputReport(ref success);
+                        this.ReadInputReport(ref success, commandString);
+                        readPending = this._MyHID.Capabilities.InputReportByteLength > 0;
                         }
                     }
                 }
@@ -344,6 +348,7 @@ namespace PowerCommander3_dll
             catch (Exception)
                 {
                 }
+            if (readPending == false) this.DeviceFree.Set();
             }
 
 
@@ -364,6 +369,7 @@ namespace PowerCommander3_dll
                 lock (this.DataSeriesString)        //One answer at a time: the results share their buffers
                     this.AnalyseData(InputReportBuffer, command);
                 }
+            this.DeviceFree.Set();                  //The exchange is over
             }
         
 
@@ -372,9 +378,8 @@ namespace PowerCommander3_dll
         /// Reads the HID
         /// </summary>
         /// <param name="Success"></param>
-        private byte[] ReadInputReport(ref bool Success)
+        private byte[] ReadInputReport(ref bool Success, string command)
             {
-            string command = this.LastCommand;      //What is read now answers the command sent last
             byte[] InBuffer = new byte[this._MyHID.Capabilities.InputReportByteLength * this.NumberOfInputBuffers];
             for (int i = 0; i < InBuffer.Length; i++)
                 InBuffer[i] = 0xff;
@@ -1472,7 +1477,7 @@ namespace PowerCommander3_dll
         private void ServiceReadTimer(object ar)
             {
             bool success = true;				//                   Timer class handler    2.01
-            this.ReadInputReport(ref success);
+            this.ReadInputReport(ref success, this.LastCommand);
             }
         
 
