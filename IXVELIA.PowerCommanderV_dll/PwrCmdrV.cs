@@ -13,6 +13,8 @@ namespace IXVELIA.PowerCommanderV_dll
         private const int WriteTimerInterval = 100;
         private PwrCmdrVvalues PCVvalues = new PwrCmdrVvalues();
         private volatile bool TransferBussy;
+        //Taken by one exchange from its write to the end of its read.
+        private AutoResetEvent DeviceFree = new AutoResetEvent(true);
 
         //Values used with the Windows file API.
         private const int INVALID_HANDLE_VALUE = -1;
@@ -220,6 +222,11 @@ namespace IXVELIA.PowerCommanderV_dll
         private void ExchangeInputAndOutputReports(bool writeOnly, string commandString, bool UseControlTransfer)
         // Write an Output report to the device and read the answer.
         {
+            //What this exchange reads is analysed under the command it was started for.
+            string command = LastCommand;
+            //One exchange at a time on the device: the read's callback frees it.
+            bool readPending = false;
+            DeviceFree.WaitOne();
             try
             {
                 string Data;
@@ -349,7 +356,8 @@ namespace IXVELIA.PowerCommanderV_dll
                     if (!(writeOnly))
                     {
                         System.Threading.Thread.Sleep(WaitTime);
-                        ReadInputReport(ref Success);
+                        ReadInputReport(ref Success, command);
+                        readPending = _MyHID.Capabilities.InputReportByteLength > 0;
                     }
                 }
                 else
@@ -363,6 +371,7 @@ namespace IXVELIA.PowerCommanderV_dll
             catch (Exception)
             {
             }
+            if (!readPending) DeviceFree.Set();
              
         }
 
@@ -383,6 +392,8 @@ namespace IXVELIA.PowerCommanderV_dll
             {
                 AnalyseData(readBuffer, command);
             }
+            //The exchange is over.
+            DeviceFree.Set();
 
         } // end of GetInputReportData  
         
@@ -391,10 +402,8 @@ namespace IXVELIA.PowerCommanderV_dll
         // Invokes ReadFile to get an Input report from the HID.
         // The method uses ReadFile's Overlapped feature, which causes ReadFile to return immediately
         // rather than waiting to either receive a report or to time out.
-        private Byte[] ReadInputReport(ref bool Success)
+        private Byte[] ReadInputReport(ref bool Success, string command)
         {
-            //What is read now answers the command sent last, whatever LastCommand is by the time it is analysed.
-            string command = LastCommand;
             Byte[] readBuffer = new Byte[_MyHID.Capabilities.InputReportByteLength * NumberOfInputReports];
             for (int i = 0; i < readBuffer.Length; i++)
             {
@@ -1015,7 +1024,7 @@ namespace IXVELIA.PowerCommanderV_dll
         {
             //Use this function to read Input Reports.
             bool success = true;
-            ReadInputReport(ref success);
+            ReadInputReport(ref success, LastCommand);
         }
 
         private void ServiceWriteTimer(object ar)
