@@ -74,7 +74,8 @@ namespace Tests
         {
             PwrCmdrVvalues values = Started();
 
-            Assert.True(Wait.Until(() => values.RPM == 3500));
+            //One answer's values are set one after another, RPM first: wait for the last that changes too.
+            Assert.True(Wait.Until(() => values.RPM == 3500 && values.Chan1_FuelChange == -8));
             Assert.Equal(55, values.TpsValuePercent);
             Assert.Equal(new[] { 10.0, 21, 0, 100 }, new[] { values.Chan0_OUTDutyCycle, values.Chan1_OUTDutyCycle, values.Chan2_OUTDutyCycle, values.Chan3_OUTDutyCycle });
             Assert.Equal(new[] { 2.0, -8, 0, 0 }, new[] { values.Chan0_FuelChange, values.Chan1_FuelChange, values.Chan2_FuelChange, values.Chan3_FuelChange });
